@@ -31,6 +31,8 @@ namespace OADwnldSecuredFile
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
 
             const string URL_CURRENCY_BANK = @"https://boi.org.il/PublicApi/GetExchangeRates";
+            // An optional first argument gives another address to download from.
+            string url = args.Length > 0 ? args[0] : URL_CURRENCY_BANK;
 
             try
             {
@@ -39,11 +41,11 @@ namespace OADwnldSecuredFile
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.DefaultConnectionLimit = 9999;
-                WriteToLog("Downloading Currency: " + URL_CURRENCY_BANK);
+                WriteToLog("Downloading Currency: " + url);
 
                 using (var wc = new WebClient())
                 {
-                    string jsonToParse = wc.DownloadString(URL_CURRENCY_BANK);
+                    string jsonToParse = wc.DownloadString(url);
 
                     // Property names must match the JSON keys; Json.NET matches them
                     // case-insensitively, so lower-case names still bind, and any missing field
