@@ -17,8 +17,9 @@ def exchange_rates(path):
     for key, days in rows.items():
         days.sort(key=lambda r: r["date"])
         latest = days[-1]
-        change = Decimal(latest["rate"]) - Decimal(days[-2]["rate"]) if len(days) > 1 else Decimal(0)
-        rates.append({"key": key, "currentExchangeRate": float(Decimal(latest["rate"])),
+        rate = Decimal(latest["rate"])
+        change = rate - Decimal(days[-2]["rate"]) if len(days) > 1 else Decimal(0)
+        rates.append({"key": key, "currentExchangeRate": float(rate),
                       "currentChange": float(change), "unit": int(latest["unit"]),
                       "lastUpdate": latest["date"] + "T00:00:00"})
     return {"exchangeRates": rates}
