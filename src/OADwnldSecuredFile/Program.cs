@@ -25,10 +25,10 @@ namespace OADwnldSecuredFile
     {
         static int Main(string[] args)
         {
-            // Only the UI culture is set to invariant; the current culture stays as the machine's,
-            // so the decimal RATE and CHANGE values and the date in LAST_UPDATE are still
-            // formatted with the local culture's separators.
+            // Both the UI culture and the current culture are set to invariant, so the decimal RATE
+            // and CHANGE values and the dates are formatted the same on any machine.
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 
             const string URL_CURRENCY_BANK = @"https://boi.org.il/PublicApi/GetExchangeRates";
             // An optional first argument gives another address to download from.
@@ -52,16 +52,15 @@ namespace OADwnldSecuredFile
                     // stays at its default (0, null or DateTime.MinValue).
                     CurrencyBankIsraelList exchangeRates = JsonConvert.DeserializeObject<CurrencyBankIsraelList>(jsonToParse);
 
-                    // The file is created or overwritten only after the download and parse
-                    // succeed, so a network or JSON failure leaves the previous XML in place.
-                    using (StreamWriter sourcewriter = new StreamWriter(pathToSave))
+                    // The rates are written to OACV.xml.tmp, which replaces OACV.xml only once it is
+                    // whole, so any failure leaves the previous XML in place.
+                    using (StreamWriter sourcewriter = new StreamWriter(pathToSave + ".tmp"))
                     {
                         sourcewriter.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>");
                         sourcewriter.WriteLine("<CURRENCIES>");
 
                         // The date comes from the first entry only; an empty list makes First()
-                        // throw, which lands in the catch and returns -1 after the partial file
-                        // has already been opened.
+                        // throw, which lands in the catch and returns -1.
                         sourcewriter.WriteLine(AddTab(1) + "<LAST_UPDATE>" + exchangeRates.exchangeRates.First().lastUpdate.ToString("yyyy-MM-dd") + "</LAST_UPDATE>");
 
                         foreach (var crncy in exchangeRates.exchangeRates)
@@ -88,6 +87,7 @@ namespace OADwnldSecuredFile
 
                         sourcewriter.WriteLine("</CURRENCIES>");
                     }
+                    File.Move(pathToSave + ".tmp", pathToSave, true);
                 }
             }
             catch (Exception e)

@@ -52,6 +52,8 @@ namespace OADwnldSecuredFile.Tests
             string json = "{\"exchangeRates\":[" +
                 "{\"key\":\"USD\",\"currentExchangeRate\":3.698,\"currentChange\":-0.014,\"unit\":1,\"lastUpdate\":\"2026-12-11T00:00:00\"}," +
                 "{\"key\":\"CNY\",\"currentExchangeRate\":0.5117,\"currentChange\":0.0015,\"unit\":10,\"lastUpdate\":\"2026-12-10T00:00:00\"}]}";
+            // A machine whose regional format writes decimals with a comma.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 
             Assert.Equal(0, RunAgainst(200, json, out string url, out string logged));
 
@@ -59,9 +61,9 @@ namespace OADwnldSecuredFile.Tests
             string xml = File.ReadAllText(Xml);
             Assert.Contains("\t<LAST_UPDATE>2026-12-11</LAST_UPDATE>", xml);
             Assert.Contains("\t<CURRENCY>\n\t\t<NAME>Dollar</NAME>\n\t\t<UNIT>1</UNIT>\n\t\t<CURRENCYCODE>USD</CURRENCYCODE>\n" +
-                $"\t\t<COUNTRY>USA</COUNTRY>\n\t\t<RATE>{3.698m}</RATE>\n\t\t<CHANGE>{-0.014m}</CHANGE>\n\t</CURRENCY>", xml);
+                "\t\t<COUNTRY>USA</COUNTRY>\n\t\t<RATE>3.698</RATE>\n\t\t<CHANGE>-0.014</CHANGE>\n\t</CURRENCY>", xml);
             Assert.Contains("\t<CURRENCY>\n\t\t<NAME></NAME>\n\t\t<UNIT>10</UNIT>\n\t\t<CURRENCYCODE>CNY</CURRENCYCODE>\n" +
-                $"\t\t<COUNTRY></COUNTRY>\n\t\t<RATE>{0.5117m}</RATE>\n\t\t<CHANGE>{0.0015m}</CHANGE>\n\t</CURRENCY>", xml);
+                "\t\t<COUNTRY></COUNTRY>\n\t\t<RATE>0.5117</RATE>\n\t\t<CHANGE>0.0015</CHANGE>\n\t</CURRENCY>", xml);
         }
 
         [Fact]
