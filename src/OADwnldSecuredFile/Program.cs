@@ -192,15 +192,15 @@ namespace OADwnldSecuredFile
             }
         }
 
-        private static void WriteToLog(string s)
+        private static void WriteToLog(string message)
         {
             // Day-first timestamp with milliseconds; each call reopens the log in append mode, so
             // lines from earlier runs are kept.
-            string ss = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + "   OADwnldSecuredFile: " + s;
-            Console.WriteLine(ss);
+            string line = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + "   OADwnldSecuredFile: " + message;
+            Console.WriteLine(line);
             using (StreamWriter logfile = new StreamWriter(AppDomain.CurrentDomain.BaseDirectory + "OAdmin_log.txt", true))
             {
-                logfile.WriteLine(ss);
+                logfile.WriteLine(line);
             }
         }
     }
