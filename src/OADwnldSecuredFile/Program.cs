@@ -75,9 +75,9 @@ namespace OADwnldSecuredFile
 
                             // A key outside the switch tables still gets a CURRENCY element, with
                             // empty NAME and COUNTRY.
-                            sourcewriter.WriteLine(AddTab(2) + $"<CURRENCYCODE>" + crncy.key + "</CURRENCYCODE>");
+                            sourcewriter.WriteLine(AddTab(2) + "<CURRENCYCODE>" + crncy.key + "</CURRENCYCODE>");
 
-                            sourcewriter.WriteLine(AddTab(2) + $"<COUNTRY>" + GetCountryByKey(crncy.key) + "</COUNTRY>");
+                            sourcewriter.WriteLine(AddTab(2) + "<COUNTRY>" + GetCountryByKey(crncy.key) + "</COUNTRY>");
 
                             sourcewriter.WriteLine(AddTab(2) + $"<RATE>{crncy.currentExchangeRate}</RATE>");
                             sourcewriter.WriteLine(AddTab(2) + $"<CHANGE>{crncy.currentChange}</CHANGE>");
